@@ -189,7 +189,7 @@ namespace EasyFirewall
             if (direction == NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_MAX)
             {
                 // 双向规则：创建入站和出站两条规则
-                var inboundRule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                var inboundRule = (INetFwRule2)Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FWRule");
                 inboundRule.Name = ruleName;
                 inboundRule.Description = "EasyFirewall创建的规则";
                 inboundRule.ApplicationName = processPath;
@@ -197,7 +197,7 @@ namespace EasyFirewall
                 SetupRuleProperties(inboundRule, string.Join(",", ipList), ports, protocol, action);
                 _firewallPolicy.Rules.Add(inboundRule);
 
-                var outboundRule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                var outboundRule = (INetFwRule2)Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FWRule");
                 outboundRule.Name = ruleName + "_OUT";
                 outboundRule.Description = "EasyFirewall创建的规则(出站)";
                 outboundRule.ApplicationName = processPath;
@@ -208,7 +208,7 @@ namespace EasyFirewall
             else
             {
                 // 单向规则：只创建一条规则
-                var rule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                var rule = (INetFwRule2)Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FWRule");
                 rule.Name = ruleName;
                 rule.Description = "EasyFirewall创建的规则";
                 rule.ApplicationName = processPath;
@@ -488,8 +488,7 @@ namespace EasyFirewall
                 if (direction == NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_IN || 
                     direction == NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_MAX)
                 {
-                    var inRule = (INetFwRule2)System.Activator.CreateInstance(
-                        System.Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                    var inRule = (INetFwRule2)Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FWRule");
                     inRule.Name = baseName + "_In";
                     inRule.Description = "允许Tracker和DNS服务器回连";
                     inRule.ApplicationName = processPath;
@@ -506,8 +505,7 @@ namespace EasyFirewall
                 if (direction == NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_OUT || 
                     direction == NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_MAX)
                 {
-                    var outRule = (INetFwRule2)System.Activator.CreateInstance(
-                        System.Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                    var outRule = (INetFwRule2)Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FWRule");
                     outRule.Name = baseName + "_Out";
                     outRule.Description = "允许访问Tracker和DNS服务器";
                     outRule.ApplicationName = processPath;

@@ -422,7 +422,9 @@ namespace EasyFirewall
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             // These calls must come before the first window is created.
+#if NETCOREAPP3_0_OR_GREATER
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
         }
     }
 } 
