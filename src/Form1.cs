@@ -96,7 +96,7 @@ namespace EasyFirewall
 
         private void numericUpDownMaxIps_ValueChanged(object sender, EventArgs e)
         {
-            firewallRuleManager?.UpdateMaxIpsPerRule((int)numericUpDownMaxIps.Value);
+            firewallRuleManager.UpdateMaxIpsPerRule((int)numericUpDownMaxIps.Value);
         }
 
         private async void buttonFetch_Click(object sender, EventArgs e)
