@@ -82,7 +82,7 @@ namespace EasyFirewall
             {
                 // 获取所有规则
                 var rules = _firewallPolicy.Rules;
-                var rulesToDelete = new List<string>();
+                var rulesToDelete = new List<INetFwRule>();
 
                 // 收集需要删除的规则
                 foreach (INetFwRule rule in rules)
@@ -90,18 +90,20 @@ namespace EasyFirewall
                     // 检查是否是我们创建的规则
                     if (rule.ApplicationName == processPath && rule.Name.StartsWith("EasyFirewall_"))
                     {
-                        rulesToDelete.Add(rule.Name);
+                        rulesToDelete.Add(rule);
                     }
                 }
 
                 // 删除规则
                 int deletedCount = rulesToDelete.Count;
-                foreach (var ruleName in rulesToDelete)
+                foreach (var rule in rulesToDelete)
                 {
-                    // Names are gathered first and removed afterwards, so the rules collection is
-                    // not changed while it is being enumerated. Remove works by name, so rules
-                    // sharing a name go together.
-                    _firewallPolicy.Rules.Remove(ruleName);
+                    // Rules are gathered first and removed afterwards, so the rules collection is
+                    // not changed while it is being enumerated. Remove works by name, and programs
+                    // with the same file name share rule names, so each rule first gets a name of
+                    // its own.
+                    rule.Name = Guid.NewGuid().ToString();
+                    _firewallPolicy.Rules.Remove(rule.Name);
                 }
 
                 // 只在删除了规则后打印日志
@@ -446,25 +448,27 @@ namespace EasyFirewall
         {
             try
             {
-                var ruleNames = new List<string>();
+                var rulesToDelete = new List<INetFwRule>();
                 foreach (INetFwRule rule in _firewallPolicy.Rules)
                 {
                     // The name prefix uses the file name without its folder, so programs with the
-                    // same file name share it. The ApplicationName comparison keeps them apart.
+                    // same file name share it. The ApplicationName comparison keeps them apart, and
+                    // each rule gets a name of its own before Remove, which works by name.
                     if (rule.ApplicationName == processPath && rule.Name.StartsWith("EasyFirewall_" + Path.GetFileNameWithoutExtension(processPath) + "_Tracker"))
                     {
-                        ruleNames.Add(rule.Name);
+                        rulesToDelete.Add(rule);
                     }
                 }
 
-                foreach (var ruleName in ruleNames)
+                foreach (var rule in rulesToDelete)
                 {
-                    _firewallPolicy.Rules.Remove(ruleName);
+                    rule.Name = Guid.NewGuid().ToString();
+                    _firewallPolicy.Rules.Remove(rule.Name);
                 }
 
-                if (ruleNames.Count > 0)
+                if (rulesToDelete.Count > 0)
                 {
-                    _logAction?.Invoke($"已删除 {ruleNames.Count} 条Tracker相关规则");
+                    _logAction?.Invoke($"已删除 {rulesToDelete.Count} 条Tracker相关规则");
                 }
             }
             catch (Exception ex)

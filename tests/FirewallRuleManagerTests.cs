@@ -10,6 +10,7 @@ namespace EasyFirewall.Tests
     public class FirewallRuleManagerTests : TestSupport
     {
         private const string App = "/opt/apps/client.exe";
+        private const string SameNamedApp = "/opt/other/client.exe";
         private const string PortsHint = "可以不填写,如填写请用半角逗号隔开,例:80,443,500-700";
         private const NET_FW_RULE_DIRECTION_ In = NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_IN;
         private const NET_FW_RULE_DIRECTION_ Both = NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_MAX;
@@ -56,6 +57,18 @@ namespace EasyFirewall.Tests
         }
 
         [Fact]
+        public void ApplyingAgain_KeepsTheRulesOfASameNamedProgramInAnotherFolder()
+        {
+            manager.UpdateRules(Ips("9.9.9.9"), SameNamedApp, In, "TCP", "", Block);
+            manager.UpdateRules(Ips("1.1.1.1"), App, In, "TCP", "", Block);
+
+            manager.UpdateRules(Ips("2.2.2.2"), App, In, "TCP", "", Block);
+
+            Assert.Equal(new[] { (SameNamedApp, "9.9.9.9"), (App, "2.2.2.2") },
+                Rules.Select(rule => (rule.ApplicationName, rule.RemoteAddresses)));
+        }
+
+        [Fact]
         public void AllProtocolsWithoutPorts_GivesOneAnyProtocolRule()
         {
             manager.UpdateRules(Ips("1.1.1.1"), App, In, "全部", "", Block);
@@ -75,14 +88,14 @@ namespace EasyFirewall.Tests
             Assert.Contains(Log, line => line.StartsWith("更新规则失败"));
         }
 
-        private void ApplyWithTrackers(bool isWhitelist, bool enableDns)
+        private void ApplyWithTrackers(bool isWhitelist, bool enableDns, string processPath = App)
         {
             var trackerManager = new TrackerManager(null);
             File.WriteAllLines(DnsFile, new[] { "10.0.0.53", "", "# not an address" });
             File.WriteAllLines(DomainFile, new[] { "tracker.test|http|6969|10.1.1.1,2001:db8::2" });
 
-            manager.UpdateRules(Ips("5.5.5.5"), App, Both, "TCP", "", isWhitelist ? Allow : Block);
-            manager.CreateTrackerRules(App, trackerManager.GetTrackers(), isWhitelist, enableDns, Both);
+            manager.UpdateRules(Ips("5.5.5.5"), processPath, Both, "TCP", "", isWhitelist ? Allow : Block);
+            manager.CreateTrackerRules(processPath, trackerManager.GetTrackers(), isWhitelist, enableDns, Both);
         }
 
         [Fact]
@@ -113,10 +126,12 @@ namespace EasyFirewall.Tests
         public void DeleteTrackerRules_RemovesOnlyThatProgramsTrackerRules()
         {
             ApplyWithTrackers(true, true);
+            ApplyWithTrackers(true, true, SameNamedApp);
 
             manager.DeleteTrackerRules(App);
 
             Assert.Equal(new[] { "EasyFirewall_client_IPv4", "EasyFirewall_client_IPv4_OUT" }, RuleNames(App));
+            Assert.Equal(4, RuleNames(SameNamedApp).Count);
         }
 
         [Fact]
