@@ -391,7 +391,17 @@ namespace EasyFirewall
             // not at once.
             _fetchTimer.Interval = interval * 60 * 1000; // 转换为毫秒
             // Ticks run on the UI thread.
-            _fetchTimer.Tick += async (s, e) => await FetchTrackers(url);
+            _fetchTimer.Tick += async (s, e) =>
+            {
+                try
+                {
+                    await FetchTrackers(url);
+                }
+                catch (Exception)
+                {
+                    // FetchTrackers has already written the failure to the log.
+                }
+            };
             _fetchTimer.Start();
             _logAction?.Invoke($"已启动定时抓取，间隔 {interval} 分钟");
         }

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -65,6 +67,21 @@ namespace EasyFirewall.Tests
             trackerManager.StopAutoFetch();
 
             Assert.Equal(new[] { "请先输入抓取URL", "已启动定时抓取，间隔 5 分钟", "已停止定时抓取" }, Log.Skip(Log.Count - 3));
+        }
+
+        [Fact]
+        public void AutoFetch_AFailedFetchOnATickIsNotRethrown()
+        {
+            string url;
+            using (var server = new TrackerListServer(""))
+            {
+                url = server.Url;
+            }
+            trackerManager.StartAutoFetch(1, url);
+            var timer = typeof(TrackerManager).GetField("_fetchTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(trackerManager);
+
+            // xunit waits for the tick's async void handler and fails the test on what it throws.
+            typeof(System.Windows.Forms.Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, new object[] { EventArgs.Empty });
         }
 
         [Fact]
