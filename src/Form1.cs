@@ -42,6 +42,12 @@ namespace EasyFirewall
 
         private void Log(string message)
         {
+            // TrackerManager also logs from the thread that resolves the fetched hosts.
+            if (InvokeRequired)
+            {
+                Invoke(new Action<string>(Log), message);
+                return;
+            }
             textBoxLog.AppendText($"[{DateTime.Now:HH:mm:ss}] {message}{Environment.NewLine}");
         }
 

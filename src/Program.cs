@@ -154,7 +154,8 @@ namespace EasyFirewall
                 using (HttpClient client = new HttpClient())
                 {
                     string response = await client.GetStringAsync(url);
-                    var trackers = ParseTrackers(response);
+                    // The host lookups block, so they run off the caller's (UI) thread.
+                    var trackers = await Task.Run(() => ParseTrackers(response));
                     // An empty result leaves Domain.txt as it was.
                     if (trackers.Count > 0)
                     {

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -41,6 +43,41 @@ namespace EasyFirewall.Tests
             Assert.Equal("ip", bareIp.Protocol);
             Assert.Equal(new[] { "10.20.30.40" }, bareIp.IpAddresses);
             Assert.Empty(bareIp.Ports);
+        }
+
+        private sealed class QueueContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Queue = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback callback, object state) => Queue.Add(() => callback(state));
+        }
+
+        [Fact]
+        public void FetchTrackers_ResolvesTheHostsOffTheUIThread()
+        {
+            Thread resolvingThread = null;
+            var manager = new TrackerManager(message => { if (message.StartsWith("成功解析")) resolvingThread = Thread.CurrentThread; });
+            // Like the UI thread's, this context runs every continuation on this thread.
+            var uiContext = new QueueContext();
+            var previousContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(uiContext);
+            try
+            {
+                using (var server = new TrackerListServer("http://localhost:6969/announce\n"))
+                {
+                    var fetch = manager.FetchTrackers(server.Url);
+                    while (!fetch.IsCompleted)
+                        if (uiContext.Queue.TryTake(out var continuation, 20))
+                            continuation();
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previousContext);
+            }
+
+            Assert.NotNull(resolvingThread);
+            Assert.NotEqual(Thread.CurrentThread, resolvingThread);
         }
 
         [Fact]
