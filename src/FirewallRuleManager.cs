@@ -419,14 +419,13 @@ namespace EasyFirewall
         private bool IsValidIpAddress(string ipAddress)
         {
             if (string.IsNullOrWhiteSpace(ipAddress)) return false;
-            return IPAddress.TryParse(ipAddress.Trim(), out var address);
+            return IPAddress.TryParse(ipAddress.Trim(), out _);
         }
 
         private void CreateDirectionalRule(string processPath, string ruleSuffix, string description, 
             int protocol, string ports, string addresses, NET_FW_RULE_DIRECTION_ direction)
         {
-            var rule = (INetFwRule2)System.Activator.CreateInstance(
-                System.Type.GetTypeFromProgID("HNetCfg.FWRule"));
+            var rule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
 
             // Every direction other than OUT is named In, DIR_MAX included.
             string directionSuffix = direction == NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_OUT ? "Out" : "In";
