@@ -530,7 +530,6 @@ namespace EasyFirewall
             }
         }
 
-        // 添加公共方法以更新 _maxIpsPerRule
         public void UpdateMaxIpsPerRule(int newValue)
         {
             // The value is not checked. It only affects rules created after this call, and
